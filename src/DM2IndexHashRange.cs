@@ -1,4 +1,3 @@
-using DM2WebLib.DM2.Manager;
 using System;
 using System.Collections.Generic;
 using System.Linq;

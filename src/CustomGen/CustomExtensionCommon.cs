@@ -2,7 +2,6 @@ using AppMsg;
 using CvDotNetCoreStub;
 using DM2ContentIndexingMsg;
 using DM2WebLib.Utils;
-using DM2WebLib.Constants;
 using System;
 using System.Linq;
 using System.Collections;
