@@ -35,7 +35,7 @@ namespace DM2WebLib.Utils
                 Process process = new Process();
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.RedirectStandardOutput = true;
-                process.StartInfo.FileName = GalaxyBase + "\\" + exeToExecute;
+                process.StartInfo.FileName = System.IO.Path.Combine(GalaxyBase, exeToExecute);
                 process.StartInfo.Arguments = arguments;
                 process.Start();
                 // Stdout is read fully before Dispose; the exit code is never checked.
