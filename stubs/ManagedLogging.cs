@@ -1,6 +1,7 @@
 // Stand-in for the platform's ManagedLogging library: a logger that appends lines to
 // <folder>/<application>.log. The folder is dEVLOGDIR and the level <application>_DEBUGLEVEL
-// under the EventManager key of the logger's focus, else the temp folder and level 1.
+// under the EventManager key of the logger's focus, else (and before Initialize) the temp folder
+// and level 1.
 using System;
 using System.Diagnostics;
 using System.Globalization;
@@ -94,17 +95,14 @@ namespace ManagedLogging
 
         private void Write(int level, string user, string function, ulong jobId, string message, object[] args)
         {
-            if (logFolder == null)
-            {
-                ResetLogParameters();
-            }
             string text = (args != null && args.Length > 0) ? string.Format(CultureInfo.InvariantCulture, message, args) : message;
             string line = string.Format(CultureInfo.InvariantCulture, "{0:yyyy/MM/dd HH:mm:ss.fff} {1} {2} {3} {4} {5}{6}",
                 DateTime.Now, level, jobId, user, function, text, Environment.NewLine);
             lock (writeLock)
             {
-                Directory.CreateDirectory(logFolder);
-                using (var stream = new FileStream(Path.Combine(logFolder, GetLogFileName() + ".log"), FileMode.Append, FileAccess.Write,
+                string folder = logFolder ?? Path.GetTempPath();
+                Directory.CreateDirectory(folder);
+                using (var stream = new FileStream(Path.Combine(folder, GetLogFileName() + ".log"), FileMode.Append, FileAccess.Write,
                     isShared ? FileShare.ReadWrite : FileShare.Read))
                 using (var writer = new StreamWriter(stream))
                 {

@@ -2,6 +2,7 @@
 // and the XML encoder and decoder of message objects, whose root element is the object's full
 // type name.
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
@@ -30,16 +31,25 @@ namespace XmlManagedMsg
 
     public static class XMLEncoder
     {
+        private static readonly ConcurrentDictionary<Type, XmlSerializer> serializers = new ConcurrentDictionary<Type, XmlSerializer>();
+
+        /// <summary>
+        /// One serializer a type, built once: a serializer with a root override is not cached by
+        /// the framework, and each one built loads an assembly of its own.
+        /// </summary>
+        internal static XmlSerializer GetSerializer(Type type)
+        {
+            return serializers.GetOrAdd(type, t => new XmlSerializer(t, new XmlRootAttribute(XmlConvert.EncodeLocalName(t.FullName))));
+        }
+
         /// <summary>
         /// The object's public fields and properties as XML.
         /// </summary>
         public static string encode(object obj)
         {
-            Type type = obj.GetType();
-            var serializer = new XmlSerializer(type, new XmlRootAttribute(XmlConvert.EncodeLocalName(type.FullName)));
             using (var writer = new StringWriter())
             {
-                serializer.Serialize(writer, obj);
+                GetSerializer(obj.GetType()).Serialize(writer, obj);
                 return writer.ToString();
             }
         }
@@ -68,10 +78,9 @@ namespace XmlManagedMsg
                     throw new InvalidOperationException("No loaded type is named " + typeName);
                 }
             }
-            var serializer = new XmlSerializer(type, new XmlRootAttribute(XmlConvert.EncodeLocalName(type.FullName)));
             using (var reader = new StringReader(xml))
             {
-                return serializer.Deserialize(reader);
+                return XMLEncoder.GetSerializer(type).Deserialize(reader);
             }
         }
     }
