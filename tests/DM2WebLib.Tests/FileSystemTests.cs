@@ -128,6 +128,7 @@ namespace DM2WebLib.Tests
         }
 
         [Fact]
+        [System.Runtime.Versioning.UnsupportedOSPlatform("windows")]
         public void ExecuteQcommandsRunsAProgramOfTheBaseFolder()
         {
             Directory.CreateDirectory(root);
