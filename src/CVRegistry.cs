@@ -112,8 +112,8 @@ namespace DM2WebLib
         }
 
         /// <summary>
-        /// Returns null when the key is missing, is not a string, or when opening the key throws;
-        /// failures are logged only at level 20.
+        /// Returns null when the key is missing or is not a string; when opening or reading the key
+        /// throws, the failure is logged at level 20 and thrown again.
         /// </summary>
         public static string readRegistry(string _sectionName, string _regKey)
         {
@@ -133,6 +133,7 @@ namespace DM2WebLib
             catch (Exception ex)
             {
                 LogUtil.getLogger().DebugLvl(mod, 20, "Cannot read registry [" + _regKey + "] from section [" + _sectionName + "]");
+                throw;
             }
             return _regValue;
         }

@@ -707,10 +707,10 @@ namespace DM2WebLib
             // By default, cache them
             object cacheRet = CacheImpl.Get(key, CacheImpl.CacheEntity.Registry);
             bool isRetValueFoundInCache = false;
-            // A failed TryParse sets retValue to false. That does not matter because the miss
-            // branch sets it again.
+            // A failed TryParse sets retValue to false, so the miss branch puts the default back.
             if (cacheRet == null || !bool.TryParse(cacheRet.ToString(), out retValue))
             {
+                retValue = defaultValue;
                 string valStr =
                     dmConf.readRegistry(null, "DM2WebSearchServer", key);
                 if (!string.IsNullOrWhiteSpace(valStr))
@@ -945,6 +945,7 @@ namespace DM2WebLib
             object vCacheRet = CacheImpl.Get("sBkpEndTimeFilter", CacheImpl.CacheEntity.Registry);
             if (vCacheRet == null || !bool.TryParse(vCacheRet.ToString(), out bIsEnabled))
             {
+                bIsEnabled = true; // a failed TryParse set it to false
                 string szVal =
                     dmConf.readRegistry(null, "DM2WebSearchServer", "sBkpEndTimeFilter");
 
@@ -975,6 +976,7 @@ namespace DM2WebLib
             object vCacheRet = CacheImpl.Get("sDM2DELETEFILE", CacheImpl.CacheEntity.Registry);
             if (vCacheRet == null || !bool.TryParse(vCacheRet.ToString(), out bIsEnabled))
             {
+                bIsEnabled = true; // a failed TryParse set it to false
                 string logFunName = "isDeleteFile";
                 string szVal =
                     dmConf.readRegistry(null, "DM2WebSearchServer", "sDM2DELETEFILE");
@@ -1192,6 +1194,7 @@ namespace DM2WebLib
             object vCacheRet = CacheImpl.Get("sDoSkipIterateReparsePoint", CacheImpl.CacheEntity.Registry);
             if (vCacheRet == null || !bool.TryParse(vCacheRet.ToString(), out bIsEnabled))
             {
+                bIsEnabled = true; // a failed TryParse set it to false
                 string logFunName = "doSkipReparsePoint";
                 string szVal =
                     dmConf.readRegistry(null, "DM2WebSearchServer", "sDoSkipIterateReparsePoint");

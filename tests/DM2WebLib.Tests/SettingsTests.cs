@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
@@ -69,6 +71,34 @@ namespace DM2WebLib.Tests
 
             TestRegistry.Set("DM2WebSearchServer", "sGenerateCommonPreview", "yes");
             Assert.False(dmConf.isGenerateCommonPreviewEnabled());
+
+            // A number cached under a flag's name, the flag itself missing: the flag's default.
+            dmConf.GetWebSearchServerRegistrySettingAsNumber("TestFlagReadAsNumber", 1);
+            Assert.True(dmConf.GetWebSearchServerRegistrySettingAsBoolean("TestFlagReadAsNumber", true));
+            dmConf.GetGenericIntValWithCache("sDM2DELETEFILE", 1);
+            Assert.True(dmConf.isDeleteFile());
+        }
+
+        [Fact]
+        public void AuthenticationCheckThatCannotReadTheRegistryThrowsAndCachesNothing()
+        {
+            TestRegistry.Set("IndexGateway", "bEnableAuthentication", "True");
+            string file = Path.Combine(TestRegistry.Root, "Galaxy", "Instance001", "IndexGateway", ".properties");
+            File.Move(file, file + ".kept");
+            // A socket where the values file should be: the key opens, but reading it fails.
+            try
+            {
+                using (var socket = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified))
+                {
+                    socket.Bind(new UnixDomainSocketEndPoint(file));
+                    Assert.ThrowsAny<IOException>(() => CVRegistryWrapper.IsAuthenticationEnabled());
+                }
+            }
+            finally
+            {
+                File.Move(file + ".kept", file, true);
+            }
+            Assert.True(CVRegistryWrapper.IsAuthenticationEnabled());
         }
 
         [Fact]
