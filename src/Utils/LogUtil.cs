@@ -1,6 +1,7 @@
 using DM2WebLib.DM2Cache;
 using XmlManagedMsg;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
@@ -13,7 +14,7 @@ namespace DM2WebLib.Utils
     /// </summary>
     public class LogUtil
     {
-        private static Dictionary<string, EvDebugDM2Wrapper> loggers = new Dictionary<string, EvDebugDM2Wrapper>();
+        private static ConcurrentDictionary<string, EvDebugDM2Wrapper> loggers = new ConcurrentDictionary<string, EvDebugDM2Wrapper>();
         private static readonly ReaderWriterLockSlim lockObj = new ReaderWriterLockSlim();
         private static string defaultApplicationName = string.Empty;
         private static Timer timer = null;
@@ -50,7 +51,7 @@ namespace DM2WebLib.Utils
                         {
                             logger.setJobId(oJobId);
                         }
-                        loggers.Add(appName, logger);
+                        loggers.TryAdd(appName, logger);
                         if (isDefaultAppName)
                         {
                             defaultApplicationName = appName;
@@ -78,7 +79,8 @@ namespace DM2WebLib.Utils
                 }
             }
 
-            // The map is read here without the lock, while Initialize may be writing to it.
+            // The map is read here without the lock; it is a concurrent map, so Initialize may add
+            // to it meanwhile.
             if(!loggers.ContainsKey(appName))
             {
                 Initialize(appName, string.Empty, false);

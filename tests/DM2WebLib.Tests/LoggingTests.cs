@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using DM2WebLib.Utils;
 using Xunit;
 
@@ -51,6 +52,40 @@ namespace DM2WebLib.Tests
             Assert.Contains("<DM2WebLib.Tests.XmlSample", log);
             Assert.Contains("<Name>five</Name>", log);
             Assert.DoesNotContain("sample at 6", log);
+        }
+
+        [Fact]
+        public void LoggerIsFoundWhileAnotherThreadAddsLoggers()
+        {
+            // The map of loggers grows many times while this thread looks up the newest one.
+            string[] names = Enumerable.Range(0, 60000).Select(i => "AddedLogTest" + i).ToArray();
+            int added = 0;
+            var writer = new Thread(() =>
+            {
+                foreach (string name in names)
+                {
+                    LogUtil.Initialize(name, null, false);
+                    Interlocked.Increment(ref added);
+                }
+            });
+            writer.Start();
+            var failures = new List<Exception>();
+            while (writer.IsAlive)
+            {
+                int count = Volatile.Read(ref added);
+                try
+                {
+                    if (count > 0)
+                    {
+                        LogUtil.getLogger(names[count - 1]);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    failures.Add(ex);
+                }
+            }
+            Assert.Empty(failures);
         }
 
         [Fact]
