@@ -166,7 +166,7 @@ namespace DM2WebLib
                     // if end boundary of the partition doesn't seem to be at a sprinkled
                     // boundary, then we must find the nearest sprinkle and set the range end to that
                     var boundaryCandidate1 = ((end | sprinkle_start) - twoPow16);
-                    var boundaryCandidate2 = ((end | sprinkle_start) + twoPow16);
+                    var boundaryCandidate2 = (end | sprinkle_start);
                     if ((end - boundaryCandidate1) < (boundaryCandidate2 - end) && boundaryCandidate1 > start)
                     {
                         end = boundaryCandidate1;

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using ManagedLogging;
 using XmlManagedMsg;
 using DM2WebLib.Utils;
@@ -135,6 +136,7 @@ namespace DM2WebLib
         /// asking for "DM2Web" and then "Other" replaces the shared instance, and callers still
         /// holding the old one keep writing to the old file.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static EvDebugDM2Wrapper getLogger(string logfileName)
         {
             string logFile = logfileName;
@@ -144,8 +146,7 @@ namespace DM2WebLib
                 logFile = "DM2Web";
             }
 
-            // The static field is checked and assigned without locking, so concurrent first calls
-            // can each construct a logger.
+            // The method is synchronized, so concurrent first calls construct one logger.
             if (_staticLoggerObject == null)
             {
                 _staticLoggerObject = new EvDebugDM2Wrapper(dmConf.getFocus(), logFile);

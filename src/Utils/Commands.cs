@@ -32,7 +32,7 @@ namespace DM2WebLib.Utils
 
             try
             {
-                Process process = new Process();
+                using Process process = new Process();
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.RedirectStandardOutput = true;
                 process.StartInfo.FileName = System.IO.Path.Combine(GalaxyBase, exeToExecute);
@@ -40,7 +40,6 @@ namespace DM2WebLib.Utils
                 process.Start();
                 // Stdout is read fully before Dispose; the exit code is never checked.
                 string result = process.StandardOutput.ReadToEnd();
-                process.Dispose();
 
                 return result;
             }
